@@ -75,7 +75,6 @@ public static class Host
             if (itemCounts[i] > 0)
                 master.inventory.GiveItemPermanent((ItemIndex)i, itemCounts[i]);
         master.body = new GameObject(name + "Body").AddComponent<CharacterBody>();
-        master.body.inventory = master.inventory;
         master.body.coreTransform.position = position;
         master.body.inputBank.aimDirection = new Vector3(0f, 0f, 1f);
         return user;

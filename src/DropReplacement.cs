@@ -308,7 +308,7 @@ namespace DropItemAddition
                 }
 
                 senderInventory = sender.master.inventory;
-                Inventory itemInventory = recipientPCMC.networkUser.GetCurrentBody().inventory;
+                Inventory itemInventory = recipientPCMC.master.inventory;
 
                 if (itemInventory != null)
                 {
@@ -360,7 +360,7 @@ namespace DropItemAddition
             else
             {
                 senderInventory = sender.master.inventory;
-                Inventory itemInventory = recipientPCMC.networkUser.master.inventory;
+                Inventory itemInventory = recipientPCMC.master.inventory;
 
                 if (itemInventory != null)
                 {
@@ -381,7 +381,7 @@ namespace DropItemAddition
                     senderInventory.GiveItemPermanent(itemDef, itemCount);
                     itemInventory.RemoveItemPermanent(itemIndex, itemCount);
 
-                    Vector3 othentPosition = recipientPCMC.networkUser.master.GetBody().corePosition;
+                    Vector3 othentPosition = recipientPCMC.master.GetBody().corePosition;
                     GameObject senderGameObject = sender.GetCurrentBody().gameObject;
                     GameObject scratch_target_object = mod.gameObjectTransferOrb;
 

@@ -134,4 +134,16 @@ public class DropItemAdditionTests : IDisposable
         Assert.Equal("Must be alive to drop items", Chat("alice drop syringe"));
         Assert.Equal(45, Count("alice", 0));
     }
+
+    [Fact]
+    public void DropFromDisconnectedPlayerFollowsItsSetting()
+    {
+        Chat("alice drop hoof dave"); // any lookup caches the names of the players in the run
+        _players["carol"].masterController.networkUser = null;
+
+        Assert.Equal("Dropping from disconnected players is disabled", Chat("alice drop tougher carol"));
+        Config.dropFromDisconnected.Value = true;
+        Assert.Equal("Alice is taking 3 Tougher Timess from Carol", Chat("alice drop tougher carol"));
+        Assert.Equal((3, 0), (Count("alice", 2), Count("carol", 2)));
+    }
 }

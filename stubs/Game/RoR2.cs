@@ -48,7 +48,6 @@ namespace RoR2
     {
         public Transform coreTransform = new Transform();
         public InputBankTest inputBank = new InputBankTest();
-        public Inventory inventory;
 
         public Vector3 corePosition => coreTransform.position;
     }
