@@ -105,8 +105,11 @@ namespace Dropitem
         public static bool IsBlacklisted(EquipmentDef equipmentDef, bool invertAllow, bool defaultArg) =>
             !invertAllow && OnBlacklist(equipmentDef.nameToken);
 
-        private static bool OnBlacklist(string nameToken) => Config.blacklist.Value.Split(',')
-            .Any(entry => StringParsers.ReformatString(entry) == StringParsers.ReformatString(Language.GetString(nameToken)));
+        private static bool OnBlacklist(string nameToken)
+        {
+            string name = StringParsers.ReformatString(Language.GetString(nameToken));
+            return Config.blacklist.Value.Split(',').Any(entry => StringParsers.ReformatString(entry) == name);
+        }
 
         public static void MakePickupDroplets(PickupIndex pickupIndex, Vector3 position, Vector3 velocity,
             Inventory inventory, int amount)

@@ -42,7 +42,6 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             var component = (Component)Activator.CreateInstance(componentType, true);
-            component.name = name;
             component.gameObject = this;
             components.Add(component);
             SendMessage(component, "Awake");
