@@ -159,21 +159,24 @@ namespace DropItemAddition
             recipientInventory.GiveItemPermanent(itemIndex1, itemCount);
             senderInventory.RemoveItemPermanent(itemIndex1, itemCount);
 
-            Vector3 senderPosition = sender.master.GetBody().corePosition;
-            GameObject recipientGameObject =
-                senderPlayerCharacterMasterController.master.GetBody().gameObject;
-
-            GameObject scratch_target_object =
-                mod.gameObjectTransferOrb;
-
-            EffectData scratch_effect_data = new EffectData
+            if (sender.master.GetBody() && senderPlayerCharacterMasterController.master.GetBody())
             {
-                origin = senderPosition,
-                genericFloat = 1f,
-                genericUInt = (uint)(itemIndex1 + 1)
-            };
-            scratch_effect_data.SetNetworkedObjectReference(recipientGameObject);
-            EffectManager.SpawnEffect(scratch_target_object, scratch_effect_data, true);
+                Vector3 senderPosition = sender.master.GetBody().corePosition;
+                GameObject recipientGameObject =
+                    senderPlayerCharacterMasterController.master.GetBody().gameObject;
+
+                GameObject scratch_target_object =
+                    mod.gameObjectTransferOrb;
+
+                EffectData scratch_effect_data = new EffectData
+                {
+                    origin = senderPosition,
+                    genericFloat = 1f,
+                    genericUInt = (uint)(itemIndex1 + 1)
+                };
+                scratch_effect_data.SetNetworkedObjectReference(recipientGameObject);
+                EffectManager.SpawnEffect(scratch_target_object, scratch_effect_data, true);
+            }
 
             return "<color=#96EBAA>" + senderName + " gave " + itemCount + " " + str + " to </color>" +
                    recipientName;
@@ -345,7 +348,7 @@ namespace DropItemAddition
                 if (args.Length > 2 && int.TryParse(args[2], out tmpvar))
                     itemCount = Math.Min(itemCount, tmpvar);
 
-                if (itemCount == 0)
+                if (itemCount <= 0)
                     return "<color=#FF8282>Target does not have </color>" + itemName;
 
                 if (itemCount > 1)
@@ -372,7 +375,7 @@ namespace DropItemAddition
                     if (args.Length > 2 && int.TryParse(args[2], out tmpvar))
                         itemCount = Math.Min(itemCount, tmpvar);
 
-                    if (itemCount == 0)
+                    if (itemCount <= 0)
                         return "<color=#FF8282>Target does not have </color>" + itemName;
 
                     if (itemCount > 1)
@@ -381,18 +384,21 @@ namespace DropItemAddition
                     senderInventory.GiveItemPermanent(itemDef, itemCount);
                     itemInventory.RemoveItemPermanent(itemIndex, itemCount);
 
-                    Vector3 othentPosition = recipientPCMC.master.GetBody().corePosition;
-                    GameObject senderGameObject = sender.GetCurrentBody().gameObject;
-                    GameObject scratch_target_object = mod.gameObjectTransferOrb;
-
-                    EffectData scratch_effect_data = new EffectData
+                    if (recipientPCMC.master.GetBody())
                     {
-                        origin = othentPosition,
-                        genericFloat = 1f,
-                        genericUInt = (uint)(itemIndex + 1)
-                    };
-                    scratch_effect_data.SetNetworkedObjectReference(senderGameObject);
-                    EffectManager.SpawnEffect(scratch_target_object, scratch_effect_data, true);
+                        Vector3 othentPosition = recipientPCMC.master.GetBody().corePosition;
+                        GameObject senderGameObject = sender.GetCurrentBody().gameObject;
+                        GameObject scratch_target_object = mod.gameObjectTransferOrb;
+
+                        EffectData scratch_effect_data = new EffectData
+                        {
+                            origin = othentPosition,
+                            genericFloat = 1f,
+                            genericUInt = (uint)(itemIndex + 1)
+                        };
+                        scratch_effect_data.SetNetworkedObjectReference(senderGameObject);
+                        EffectManager.SpawnEffect(scratch_target_object, scratch_effect_data, true);
+                    }
 
                     return "<color=#96EBAA>" + senderName + " is taking " + itemCount + " " +
                            itemName + " from </color>" + recipientName;

@@ -53,6 +53,14 @@ public class DropItemAdditionTests : IDisposable
         Assert.Equal("Alice gave Ocular HUD to Bob", Chat("alice give e bob"));
         Assert.Equal((EquipmentIndex.None, (EquipmentIndex)0), (InventoryOf("alice").GetEquipmentIndex(), InventoryOf("bob").GetEquipmentIndex()));
         Assert.Equal("Target already has an equipment", Chat("carol give e bob"));
+
+        // Dead players get and give items, without the orb.
+        Object.Destroy(_players["bob"].GetCurrentBody().gameObject);
+        Assert.Equal("Carol gave 1 Paul's Goat Hoof to Bob", Chat("carol give hoof bob"));
+        Object.Destroy(_players["carol"].GetCurrentBody().gameObject);
+        Assert.Equal("Carol gave 3 Tougher Timess to Alice", Chat("carol give tougher alice"));
+        Assert.Equal((1, 3), (Count("bob", 1), Count("alice", 2)));
+        Assert.Single(EffectManager.spawned);
     }
 
     [Fact]
@@ -61,6 +69,7 @@ public class DropItemAdditionTests : IDisposable
         Assert.Equal("Alice dropped 20 Soldier's Syringes", Chat("alice drop syringe"));
         Assert.Equal("Alice dropped 2 Paul's Goat Hoofs", Chat("alice drop hoof alice 2"));
         Assert.Equal("Dropped Ocular HUD from Alice", Chat("alice drop e"));
+        Assert.Equal("Target does not have Paul's Goat Hoof", Chat("alice drop hoof alice -3"));
         Assert.Equal(23, PickupDropletController.created.Count);
         Assert.Equal("Droplet Ocular HUD at (0.0, 0.0, 0.0), velocity (0.0, 15.0, 8.0)", PickupDropletController.created[22]);
         Assert.Equal((25, 3, EquipmentIndex.None), (Count("alice", 0), Count("alice", 1), InventoryOf("alice").GetEquipmentIndex()));
@@ -72,6 +81,11 @@ public class DropItemAdditionTests : IDisposable
         Assert.Equal("Alice is taking 3 Tougher Timess from Carol", Chat("alice drop tougher carol"));
         Assert.Equal((3, 0), (Count("alice", 2), Count("carol", 2)));
         Assert.Contains("Effect ItemTransferOrbEffect from (0.0, 0.0, 10.0) to AliceBody", EffectManager.spawned);
+        Assert.Equal("Target does not have Paul's Goat Hoof", Chat("alice drop hoof carol -2"));
+        Object.Destroy(_players["carol"].GetCurrentBody().gameObject);
+        Assert.Equal("Alice is taking 1 Paul's Goat Hoof from Carol", Chat("alice drop hoof carol"));
+        Assert.Equal((6, 0), (Count("alice", 1), Count("carol", 1)));
+        Assert.Single(EffectManager.spawned);
 
         Assert.Equal("Bob is dropping Disposable Missile Launcher from Carol", Chat("bob drop e carol"));
         Assert.Equal((EquipmentIndex)1, InventoryOf("bob").GetEquipmentIndex());

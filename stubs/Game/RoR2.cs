@@ -41,7 +41,7 @@ namespace RoR2
         public Inventory inventory;
         public CharacterBody body;
 
-        public CharacterBody GetBody() => body;
+        public CharacterBody GetBody() => body ? body : null;
     }
 
     public class CharacterBody : MonoBehaviour
