@@ -41,16 +41,16 @@ namespace DropItemAddition
                 return permissionText;
 
             Inventory senderInventory = sender.master.inventory;
-            PlayerCharacterMasterController senderPlayerCharacterMasterController =
+            PlayerCharacterMasterController recipientPCMC =
                 DI.StringParsers_GetNetUserFromString(args[1]);
 
-            if (!senderPlayerCharacterMasterController)
+            if (!recipientPCMC)
             {
                 return "<color=#FF8282>Could not find specified </color>player<color=#FF8282> '<color=#ff4646>" +
                        args[1] + "</color>'</color>";
             }
 
-            Inventory recipientInventory = senderPlayerCharacterMasterController.master.inventory;
+            Inventory recipientInventory = recipientPCMC.master.inventory;
 
             if (!senderInventory || !recipientInventory)
                 return "<color=#ff4646>ERROR: null inventory</color>";
@@ -61,13 +61,13 @@ namespace DropItemAddition
 
             string recipientName = null;
 
-            if (senderPlayerCharacterMasterController.networkUser)
+            if (recipientPCMC.networkUser)
             {
-                recipientName = senderPlayerCharacterMasterController.networkUser.userName;
+                recipientName = recipientPCMC.networkUser.userName;
             }
             else if (DI.Config_DropFromDisconnected())
             {
-                DI.Users_TryGetCachedName(senderPlayerCharacterMasterController, out recipientName);
+                DI.Users_TryGetCachedName(recipientPCMC, out recipientName);
             }
             else
             {
@@ -78,8 +78,8 @@ namespace DropItemAddition
 
             string senderName = "<color=#AAE6F0>" + sender.masterController.GetDisplayName() + "</color>";
 
-            if (senderPlayerCharacterMasterController.networkUser &&
-                DI.Users_IsLocked(senderPlayerCharacterMasterController.networkUser))
+            if (recipientPCMC.networkUser &&
+                DI.Users_IsLocked(recipientPCMC.networkUser))
             {
                 return "<color=#FF8282>" + recipientName +
                        " has their inventory locked, failed to give item</color>";
@@ -159,11 +159,11 @@ namespace DropItemAddition
             recipientInventory.GiveItemPermanent(itemIndex1, itemCount);
             senderInventory.RemoveItemPermanent(itemIndex1, itemCount);
 
-            if (sender.master.GetBody() && senderPlayerCharacterMasterController.master.GetBody())
+            if (sender.master.GetBody() && recipientPCMC.master.GetBody())
             {
                 Vector3 senderPosition = sender.master.GetBody().corePosition;
                 GameObject recipientGameObject =
-                    senderPlayerCharacterMasterController.master.GetBody().gameObject;
+                    recipientPCMC.master.GetBody().gameObject;
 
                 GameObject scratch_target_object =
                     mod.gameObjectTransferOrb;
