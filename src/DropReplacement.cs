@@ -33,9 +33,6 @@ namespace DropItemAddition
     {
         public static string GiveItem(NetworkUser sender, string[] args, DropItemAdditionMod mod)
         {
-            const int equipIndex = -1;
-            const int itemIndex = -1;
-
             string permissionText;
             if (!DI.Users_CheckUserPerms(sender, out permissionText))
                 return permissionText;
@@ -85,29 +82,29 @@ namespace DropItemAddition
                        " has their inventory locked, failed to give item</color>";
             }
 
-            EquipmentIndex equipmentIndex = (EquipmentIndex)equipIndex;
-            ItemIndex itemIndex1 = (ItemIndex)itemIndex;
+            EquipmentIndex equipmentIndex = EquipmentIndex.None;
+            ItemIndex itemIndex = ItemIndex.None;
             PickupIndex pickupIndex;
 
             if (args[0].ToLower() == "e" || args[0].ToLower() == "equip" || args[0].ToLower() == "equipment")
             {
                 equipmentIndex = senderInventory.GetEquipmentIndex();
 
-                if (equipmentIndex == (EquipmentIndex)equipIndex)
+                if (equipmentIndex == EquipmentIndex.None)
                     return "<color=#FF8282>Sender does not have an </color><color=#ff7d00>equipment</color>";
             }
             else
             {
-                itemIndex1 = DI.StringParsers_FindItemInInventroy(args[0], senderInventory);
+                itemIndex = DI.StringParsers_FindItemInInventroy(args[0], senderInventory);
             }
 
-            if (itemIndex1 == (ItemIndex)itemIndex)
+            if (itemIndex == ItemIndex.None)
             {
-                if (equipmentIndex == (EquipmentIndex)equipIndex)
+                if (equipmentIndex == EquipmentIndex.None)
                 {
                     equipmentIndex = senderInventory.GetEquipmentIndex();
 
-                    if (equipmentIndex == (EquipmentIndex)equipIndex ||
+                    if (equipmentIndex == EquipmentIndex.None ||
                         !DI.StringParsers_ReformatString(
                                 Language.GetString(EquipmentCatalog.GetEquipmentDef(equipmentIndex).nameToken))
                             .Contains(DI.StringParsers_ReformatString(args[0])))
@@ -115,7 +112,7 @@ namespace DropItemAddition
                                "</color>' in " + senderName + "<color=#AAE6F0>'s</color> inventory</color>";
                 }
 
-                if (recipientInventory.GetEquipmentIndex() != (EquipmentIndex)equipIndex)
+                if (recipientInventory.GetEquipmentIndex() != EquipmentIndex.None)
                     return "<color=#FF8282>Target already has an equipment</color>";
 
                 pickupIndex = PickupCatalog.FindPickupIndex(equipmentIndex);
@@ -130,14 +127,14 @@ namespace DropItemAddition
                     return equipmentName + "<color=#FF8282> is not dropable</color>";
 
                 recipientInventory.SetEquipmentIndex(equipmentIndex);
-                senderInventory.SetEquipmentIndex((EquipmentIndex)equipIndex);
+                senderInventory.SetEquipmentIndex(EquipmentIndex.None);
 
                 return "<color=#96EBAA>" + senderName + " gave " + equipmentName + " to </color>" +
                        recipientName;
             }
 
-            ItemDef itemDef = ItemCatalog.GetItemDef(itemIndex1);
-            pickupIndex = PickupCatalog.FindPickupIndex(itemIndex1);
+            ItemDef itemDef = ItemCatalog.GetItemDef(itemIndex);
+            pickupIndex = PickupCatalog.FindPickupIndex(itemIndex);
             string str = Util.GenerateColoredString(Language.GetString(itemDef.nameToken),
                 PickupCatalog.GetPickupDef(pickupIndex).baseColor);
 
@@ -145,7 +142,7 @@ namespace DropItemAddition
                 return str + "<color=#FF8282> is not dropable</color>";
 
             // Checking if we can give what we want
-            int itemCount = senderInventory.GetItemCountPermanent(itemIndex1);
+            int itemCount = senderInventory.GetItemCountPermanent(itemIndex);
 
             if (itemCount == 0)
                 return "<color=#FF8282>Sender does not have </color>" + str;
@@ -156,8 +153,8 @@ namespace DropItemAddition
             if (itemCount > 30)
                 itemCount = 30;
 
-            recipientInventory.GiveItemPermanent(itemIndex1, itemCount);
-            senderInventory.RemoveItemPermanent(itemIndex1, itemCount);
+            recipientInventory.GiveItemPermanent(itemIndex, itemCount);
+            senderInventory.RemoveItemPermanent(itemIndex, itemCount);
 
             if (sender.master.GetBody() && recipientPCMC.master.GetBody())
             {
@@ -172,7 +169,7 @@ namespace DropItemAddition
                 {
                     origin = senderPosition,
                     genericFloat = 1f,
-                    genericUInt = (uint)(itemIndex1 + 1)
+                    genericUInt = (uint)(itemIndex + 1)
                 };
                 scratch_effect_data.SetNetworkedObjectReference(recipientGameObject);
                 EffectManager.SpawnEffect(scratch_target_object, scratch_effect_data, true);
@@ -240,8 +237,8 @@ namespace DropItemAddition
             velocity = (velocity.normalized * 8f) + (Vector3.up * 15f);
 
 
-            EquipmentIndex equipmentIndex = (EquipmentIndex)(-1);
-            ItemIndex itemIndex = (ItemIndex)(-1);
+            EquipmentIndex equipmentIndex = EquipmentIndex.None;
+            ItemIndex itemIndex = ItemIndex.None;
             PickupIndex pickupIndex;
 
             // Drop all elements in the inventory
@@ -266,7 +263,7 @@ namespace DropItemAddition
             {
                 equipmentIndex = senderInventory.GetEquipmentIndex();
 
-                if (equipmentIndex == (EquipmentIndex)(-1))
+                if (equipmentIndex == EquipmentIndex.None)
                     return "<color=#FF8282>Target does not have an </color><color=#ff7d00>equipment</color>";
             }
             else
@@ -274,13 +271,13 @@ namespace DropItemAddition
                 itemIndex = DI.StringParsers_FindItemInInventroy(args[0], senderInventory);
             }
 
-            if (itemIndex == (ItemIndex)(-1))
+            if (itemIndex == ItemIndex.None)
             {
-                if (equipmentIndex == (EquipmentIndex)(-1))
+                if (equipmentIndex == EquipmentIndex.None)
                 {
                     equipmentIndex = senderInventory.GetEquipmentIndex();
 
-                    if (equipmentIndex == (EquipmentIndex)(-1) ||
+                    if (equipmentIndex == EquipmentIndex.None ||
                         !DI.StringParsers_ReformatString(
                                 Language.GetString(EquipmentCatalog.GetEquipmentDef(equipmentIndex).nameToken))
                             .Contains(DI.StringParsers_ReformatString(args[0])))
@@ -304,7 +301,7 @@ namespace DropItemAddition
                 {
                     DI.Drop_MakePickupDroplets(pickupIndex, senderPosition.position, velocity,
                         senderInventory, 1);
-                    senderInventory.SetEquipmentIndex((EquipmentIndex)(-1), true);
+                    senderInventory.SetEquipmentIndex(EquipmentIndex.None, true);
 
                     return "<color=#96EBAA>Dropped " + equipmentName + " from </color>" +
                            recipientName;
@@ -315,11 +312,11 @@ namespace DropItemAddition
 
                 if (itemInventory != null)
                 {
-                    if (senderInventory.GetEquipmentIndex() != (EquipmentIndex)(-1))
+                    if (senderInventory.GetEquipmentIndex() != EquipmentIndex.None)
                         return "<color=#FF8282>Target already has an equipment</color>";
 
                     senderInventory.SetEquipmentIndex(equipmentIndex);
-                    itemInventory.SetEquipmentIndex((EquipmentIndex)(-1));
+                    itemInventory.SetEquipmentIndex(EquipmentIndex.None);
 
                     return "<color=#96EBAA>" + senderName + " is dropping " + equipmentName + " from </color>" +
                            recipientName;
@@ -478,7 +475,7 @@ namespace DropItemAddition
         public static ItemIndex StringParsers_FindItemInInventroy(string s, Inventory inv)
             => _miFindItemInInventroy != null
                 ? (ItemIndex)_miFindItemInInventroy.Invoke(null, new object[] { s, inv })
-                : (ItemIndex)(-1);
+                : ItemIndex.None;
 
         public static string StringParsers_ReformatString(string s)
             => (string)_miReformatString?.Invoke(null, new object[] { s });
