@@ -162,17 +162,14 @@ namespace DropItemAddition
                 GameObject recipientGameObject =
                     recipientPCMC.master.GetBody().gameObject;
 
-                GameObject scratch_target_object =
-                    mod.gameObjectTransferOrb;
-
-                EffectData scratch_effect_data = new EffectData
+                EffectData effectData = new EffectData
                 {
                     origin = senderPosition,
                     genericFloat = 1f,
                     genericUInt = (uint)(itemIndex + 1)
                 };
-                scratch_effect_data.SetNetworkedObjectReference(recipientGameObject);
-                EffectManager.SpawnEffect(scratch_target_object, scratch_effect_data, true);
+                effectData.SetNetworkedObjectReference(recipientGameObject);
+                EffectManager.SpawnEffect(mod.gameObjectTransferOrb, effectData, true);
             }
 
             return "<color=#96EBAA>" + senderName + " gave " + itemCount + " " + str + " to </color>" +
@@ -383,18 +380,17 @@ namespace DropItemAddition
 
                     if (recipientPCMC.master.GetBody())
                     {
-                        Vector3 othentPosition = recipientPCMC.master.GetBody().corePosition;
+                        Vector3 recipientPosition = recipientPCMC.master.GetBody().corePosition;
                         GameObject senderGameObject = sender.GetCurrentBody().gameObject;
-                        GameObject scratch_target_object = mod.gameObjectTransferOrb;
 
-                        EffectData scratch_effect_data = new EffectData
+                        EffectData effectData = new EffectData
                         {
-                            origin = othentPosition,
+                            origin = recipientPosition,
                             genericFloat = 1f,
                             genericUInt = (uint)(itemIndex + 1)
                         };
-                        scratch_effect_data.SetNetworkedObjectReference(senderGameObject);
-                        EffectManager.SpawnEffect(scratch_target_object, scratch_effect_data, true);
+                        effectData.SetNetworkedObjectReference(senderGameObject);
+                        EffectManager.SpawnEffect(mod.gameObjectTransferOrb, effectData, true);
                     }
 
                     return "<color=#96EBAA>" + senderName + " is taking " + itemCount + " " +
